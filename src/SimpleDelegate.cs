@@ -1,0 +1,6 @@
+namespace TormeNix.ncPod {
+    /// <summary>
+    /// Delegate with no arguments and no return value.
+    /// </summary>
+    public delegate void SimpleDelegate();
+}
