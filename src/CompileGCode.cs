@@ -30,10 +30,10 @@ namespace TormeNix.ncPod
 
         protected override void doRun()
         {
-            // SD_BLOCK mode writes to the card file; any other mode streams live through drip
+            // SdCard mode writes to the card file; any other mode streams live through drip
             // feed.
             MotionStream motionStream =
-                (CompileMode == CompileModeEnum.SD_BLOCK) ? (MotionStream)ncPod.SdCardFile :
+                (CompileMode == CompileModeEnum.SdCard) ? (MotionStream)ncPod.SdCardFile :
                 (MotionStream)ncPod.DripFeed;
 
             ncPod.sendMotionStream(

@@ -100,7 +100,7 @@ namespace TormeNix.ncPod
 			// anything is sent.
 			if(PercentOfMaxVelocity < 1) { throw new ArgumentOutOfRangeException("PercentOfMaxVelocity must be >= 1"); }
 
-			UsbCommand command = new UsbCommand(UsbCommandEnum.MoveToHomeUsingMachineDefinition);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.MoveToHomeInterpolated);
 			for(int axis = 0; axis < axes.Length; axis++)
 			{
 				// Assumes the machine definition lists at least as many axes as this array holds,

@@ -63,7 +63,7 @@ namespace TormeNix.ncPod
 			if(PercentOfMaxVelocity < 1) { throw new ArgumentOutOfRangeException("PercentOfMaxVelocity must be >= 1"); }
 
 			AxisDefinition definition = ncPod.MachineDefinition.Axes[(int)axis];
-			UsbCommand command = new UsbCommand(UsbCommandEnum.MoveLinearJogUsingMachineDefinition);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.MoveLinearJogRelative);
 			// Twice the axis length in steps, signed by the axis's step sign and the direction, so
 			// the jog never ends by itself before the stop.
 			command.axes[(int)axis] = (definition.SignStepSizeInStepsPerMm * (direction == DirectionEnum.Positive ? 1 : -1)) * 2 * definition.LengthInSteps;

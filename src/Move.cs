@@ -3,8 +3,6 @@ using System.ComponentModel;
 
 namespace TormeNix.ncPod
 {
-	public enum JogButtonStyleEnum { Momentary, Press };
-
 	[TypeConverter(typeof(CommandConverter))]
 	public class Move: Command
 	{

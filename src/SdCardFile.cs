@@ -52,7 +52,7 @@ namespace TormeNix.ncPod
 			// Stopping the store must come before logging so the logged block number is the final
 			// one.
 			StopStoring() ;
-			Log.add( "SdCardFile.blockNumberStatus " + ncPod.SdCardFile.blockNumberStatus ) ;
+			ncPod.Log.add( "SdCardFile.blockNumberStatus " + ncPod.SdCardFile.blockNumberStatus ) ;
 		}
 
 		//------------------------------------------------------------------
@@ -61,7 +61,7 @@ namespace TormeNix.ncPod
 			// Writing starts at block 0, so each Open overwrites the card from the beginning,
 			// header first.
 			StartWritingAt( 0 ) ;
-			Log.add( "SdCardFile.blockNumberStatus " + ncPod.SdCardFile.blockNumberStatus ) ;
+			ncPod.Log.add( "SdCardFile.blockNumberStatus " + ncPod.SdCardFile.blockNumberStatus ) ;
 		}
 
 		//------------------------------------------------------------------
@@ -75,7 +75,7 @@ namespace TormeNix.ncPod
 		public
 		void				StartRunningAt( int blockNumber )
 		{
-			UsbCommand command = new UsbCommand( UsbCommandEnum.SdRunAt ) ;
+			UsbCommand command = new UsbCommand( UsbCommandEnum.SdRun ) ;
 			// The run command takes a block number one higher than the store command for the same
 			// block, so callers pass the same number to both.
 			command.xAxis = blockNumber + 1 ;
@@ -86,13 +86,13 @@ namespace TormeNix.ncPod
 		public
 		void				StartWritingAt( int blockNumber )
 		{
-			// Resetting the stream pointer, synch and block counter before SdStoreAt keeps the new
+			// Resetting the stream pointer, synch and block counter before SdStartStore keeps the new
 			// program from continuing the previous program's numbering.
 			motionBuffer.streamPointer = 0 ;
 			synch = 0 ;
 			blockNumberStatus = 0 ;
 
-			UsbCommand command = new UsbCommand( UsbCommandEnum.SdStoreAt ) ;
+			UsbCommand command = new UsbCommand( UsbCommandEnum.SdStartStore ) ;
 			command.xAxis = blockNumber ;
 			ncPod.sendCommand( command ) ;
 			// The controller needs this pause to enter store mode before bulk data arrives on the
@@ -157,7 +157,7 @@ namespace TormeNix.ncPod
 		public
 		void				WriteBlock( int blockNumber, byte[] byteArray )
 		{
-			UsbCommand command = new UsbCommand( UsbCommandEnum.SdStoreAt ) ;
+			UsbCommand command = new UsbCommand( UsbCommandEnum.SdStartStore ) ;
 			command.xAxis = blockNumber ;
 			ncPod.sendCommand( command ) ;
 			// Same settle delay as StartWritingAt; without it the data write can arrive before
@@ -174,7 +174,7 @@ namespace TormeNix.ncPod
 		public
 		void				ReadBlock( int blockNumber, byte[] byteArray )
 		{
-			UsbCommand command = new UsbCommand( UsbCommandEnum.SdLoadAt ) ;
+			UsbCommand command = new UsbCommand( UsbCommandEnum.SdReadBlock ) ;
 			command.xAxis = blockNumber ;
 			ncPod.sendCommand( command ) ;
 

@@ -41,7 +41,7 @@ namespace TormeNix.ncPod
 		/// </summary>
 		protected override void doRun()
 		{
-			UsbCommand command = new UsbCommand(UsbCommandEnum.SetAcceleration);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.SetIndependentAcceleration);
 			command.xAxis = accelerationParameter(generalAccelerationInStepsPerSecondPerSecond);
 			// The scaled jog value is cut to 16 bits, so results above 65535 wrap.
 			command.loc = (ushort)accelerationParameter(jogAccelerationInStepsPerSecondPerSecond);

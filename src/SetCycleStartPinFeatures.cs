@@ -31,7 +31,7 @@ namespace TormeNix.ncPod
 		{
 			// Sends the cycle start pin settings: enabled in xAxis, repeat in yAxis, each as 1 or
 			// 0.
-			UsbCommand command = new UsbCommand(UsbCommandEnum.MapFunctionsToPinUsingPreset);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.EnableCycleStartPin);
 			command.xAxis = (PinEnabled ? 1 : 0);
 			command.yAxis = (Repeat ? 1 : 0);
 			ncPod.sendCommand(command);

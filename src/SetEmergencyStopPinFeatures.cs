@@ -26,11 +26,11 @@ namespace TormeNix.ncPod
 			// map it to the pin with a polarity flag.
 			if(Mode == EmergencyStopPinModeEnum.Disabled)
 			{
-				command = new UsbCommand(UsbCommandEnum.MapFunctionToFixedInput);
+				command = new UsbCommand(UsbCommandEnum.DisableEmergencyStopSwitch);
 			}
 			else
 			{
-				command = new UsbCommand(UsbCommandEnum.MapFunctionsToNonAdjustablePin);
+				command = new UsbCommand(UsbCommandEnum.EnableEmergencyStopSwitch);
 				// Normally open is sent as 1; any other enabled mode as 0.
 				command.xAxis = (Mode == EmergencyStopPinModeEnum.NormallyOpen ? 1 : 0);
 			}

@@ -38,7 +38,7 @@ namespace TormeNix.ncPod
 			int incrementalPercent = (int)((((double)oneToThreeDigitPercent)/100.0)*75.0 + 25.0);
 			ncPod.Log.add(String.Format("feedRateOverride {0} commanded {1}", percentFrom25To100, incrementalPercent));
 
-			UsbCommand command = new UsbCommand(UsbCommandEnum.SetOverride);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.SetFeedRateOverride);
 			command.velocity = oneToThreeDigitPercent;
 			ncPod.sendCommand(command);
 		}

@@ -21,7 +21,7 @@ namespace TormeNix.ncPod
 
 		protected override void doRun()
 		{
-			UsbCommand command = new UsbCommand(UsbCommandEnum.AllowOrDisallowPowerWhenHomeSwitchIsClosed);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.SetHomeSwitchPolarity);
 			// A normally open home switch is sent as 1, any other state as 0.
 			command.loc = (ushort)(normalState == SwitchState.Open ? 1 : 0);
 			ncPod.sendCommand(command);

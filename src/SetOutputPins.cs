@@ -35,7 +35,7 @@ namespace TormeNix.ncPod
 
 		protected override void doRun()
 		{
-			UsbCommand command = new UsbCommand(UsbCommandEnum.SetOutputPins);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.SetDigitalOutput);
 			// Only bits 0x08 to 0x80 of mask and pins are sent; lower and higher bits are dropped.
 			command.xAxis = (mask & (0x08+0x10+0x20+0x40+0x80));
 			command.yAxis = (pins & (0x08+0x10+0x20+0x40+0x80));

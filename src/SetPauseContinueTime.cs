@@ -21,7 +21,7 @@ namespace TormeNix.ncPod
 		
 		protected override void doRun()
 		{
-			UsbCommand command = new UsbCommand(UsbCommandEnum.SetPauseContinueTime);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.SetPauseContinueAcceleration);
 			// The count goes in velocity; example: 5 means 500 ms.
 			command.velocity = timeInUnitsOf100Milliseconds;
 			ncPod.sendCommand(command);

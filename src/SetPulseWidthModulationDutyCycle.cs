@@ -21,7 +21,7 @@ namespace TormeNix.ncPod
 		
 		protected override void doRun()
 		{
-			UsbCommand command = new UsbCommand(UsbCommandEnum.SetPulseWidthModulation);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.SetPwmOutput);
 			// The percent is cast to 16 bits without a range check.
 			command.loc = (ushort)dutyCycleInPercent;
 			ncPod.sendCommand(command);

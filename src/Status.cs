@@ -186,7 +186,7 @@ namespace TormeNix.ncPod
   public
   bool IsEStopSwitchHit
   {
-   get { return (this.flags & StatusFlagsEnum.EStopSwitchHit) != 0; }
+   get { return (this.flags & StatusFlagsEnum.EmergencyStopSwitchHit) != 0; }
   }
 
   //------------------------------------------------------------------
@@ -207,7 +207,7 @@ namespace TormeNix.ncPod
   public
   bool IsImmediateMotionPaused
   {
-   get { return (this.flags & StatusFlagsEnum.ImmediateMotionPaused) != 0; }
+   get { return (this.flags & StatusFlagsEnum.ImmediatePaused) != 0; }
   }
 
   //------------------------------------------------------------------
@@ -244,8 +244,8 @@ namespace TormeNix.ncPod
   {
    get
    {
-    // The logic is inverted: the card counts as present when the SdCardPresent flag bit is clear.
-    return ((this.flags & StatusFlagsEnum.SdCardPresent) == 0) ;
+    // The card counts as present while the SdCardNotPresent flag bit is clear.
+    return ((this.flags & StatusFlagsEnum.SdCardNotPresent) == 0) ;
    }
   }
 
@@ -269,7 +269,7 @@ namespace TormeNix.ncPod
   public
   bool IsUsb_1_1
   {
-   get { return (this.flags & StatusFlagsEnum.Usb_1_1) != 0; }
+   get { return (this.flags & StatusFlagsEnum.USB_1_1) != 0; }
   }
 
   //------------------------------------------------------------------

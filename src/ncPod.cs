@@ -691,7 +691,7 @@ namespace TormeNix.ncPod
 						// Example: a switch at 10 mm on an axis of 200 steps per mm trips at step
 						// 2000.
 						int homeSwitchStep = (int)(homeSwitch.PositionInMm * axis.StepSizeInStepsPerMm);
-						int direction = axis.SignStepSizeInStepsPerMm * (homeSwitch.DirectionOfMotion == DirectionOfMotionEnum.Positive ? 1 : -1);
+						int direction = axis.SignStepSizeInStepsPerMm * (homeSwitch.DirectionOfMotion == DirectionEnum.Positive ? 1 : -1);
 						if (direction > 0)
 						{
 							if (step >= homeSwitchStep) pins |= inputMask;
