@@ -101,10 +101,9 @@ namespace TormeNix.ncPod
 			if(PercentOfMaxVelocity < 1) { throw new ArgumentOutOfRangeException("PercentOfMaxVelocity must be >= 1"); }
 
 			UsbCommand command = new UsbCommand(UsbCommandEnum.MoveToHomeInterpolated);
-			for(int axis = 0; axis < axes.Length; axis++)
+			// Only the machine's own axes are read; the others stay 0, as NotUsed sends them.
+			for(int axis = 0; axis < ncPod.MachineDefinition.NumberOfAxes; axis++)
 			{
-				// Assumes the machine definition lists at least as many axes as this array holds,
-				// which is six.
 				AxisDefinition definition = ncPod.MachineDefinition.Axes[axis];
 				switch(axes[axis])
 				{

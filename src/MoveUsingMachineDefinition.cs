@@ -49,14 +49,14 @@ namespace TormeNix.ncPod
 		}
 
 		/// <summary>
-		/// Sent as MoveLinearAbsolute, so DistanceInMm is a target position, not an offset.
+		/// Sent as MoveLinearRelative, so DistanceInMm is an offset from the current position.
 		/// </summary>
 		protected override void doRun()
 		{
 			if(PercentOfMaxVelocity < 1) { throw new ArgumentOutOfRangeException("PercentOfMaxVelocity must be >= 1"); }
 
 			AxisDefinition definition = ncPod.MachineDefinition.Axes[(int)axis];
-			UsbCommand command = new UsbCommand(UsbCommandEnum.MoveLinearAbsolute);
+			UsbCommand command = new UsbCommand(UsbCommandEnum.MoveLinearRelative);
 			// Example: 12.5 mm at 80 steps/mm gives 1000 steps; the cast truncates toward zero,
 			// dropping fractions of a step.
 			command.axes[(int)axis] = (int)(distanceInMm * definition.StepSizeInStepsPerMm);

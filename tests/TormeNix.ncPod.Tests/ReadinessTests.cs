@@ -42,5 +42,35 @@ namespace TormeNix.ncPod.Tests
             Assert.Equal(1, calls);
             Assert.True(other.IsReady);
         }
+
+        [Fact]
+        public void RunAndThenCallsItsCodeWhenTheMoveEnds()
+        {
+            Device.Connect();
+            Move move = new Move { Function = MoveFunctionEnum.Move, AxisX = 2000, StepsPerSecond = 20000, IsPartOfRunAndThen = true };
+            SetCoordinates other = new SetCoordinates();
+            bool called = false;
+            move.runAndThen(delegate() { called = true; });
+            Assert.False(other.IsReady);
+            Device.WaitUntil(() => called);
+            Assert.Equal(2000, Device.Positions[0]);
+            Assert.True(other.IsReady);
+        }
+
+        [Fact]
+        public void EmergencyStopBreaksASequence()
+        {
+            Device.Connect();
+            Move move = new Move { Function = MoveFunctionEnum.Move, AxisX = 100000, StepsPerSecond = 20000, IsPartOfRunAndThen = true };
+            EmergencyStop emergencyStop = new EmergencyStop();
+            bool called = false;
+            move.runAndThen(delegate() { called = true; });
+            Assert.True(emergencyStop.IsReady);
+            emergencyStop.run();
+            Device.WaitUntilIdle();
+            Device.Wait(200);
+            Assert.False(called);
+            Assert.True(new SetCoordinates().IsReady);
+        }
     }
 }
