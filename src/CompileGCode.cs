@@ -95,10 +95,8 @@ namespace TormeNix.ncPod
             dialog.Filter = "DeskCNC Files|*.dnc|Model Master Files|*.mmg|EMC G Code Files|*.ngc|ISO Files|*.iso|TAP Files|*.tap|All Files|*.*";
             dialog.FilterIndex = 6;
             dialog.Title = "Select G Code File";
-            dialog.ShowDialog();
-            // A cancelled dialog keeps the preset name, so this returns true unless the name is
-            // empty.
-            if (dialog.FileName != null && dialog.FileName != "")
+            // Only a file chosen with OK is compiled; a cancelled dialog returns false.
+            if (dialog.ShowDialog() == DialogResult.OK && dialog.FileName != null && dialog.FileName != "")
             {
                 FileName = dialog.FileName;
                 return true;

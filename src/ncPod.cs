@@ -351,14 +351,15 @@ namespace TormeNix.ncPod
             worker = new System.ComponentModel.BackgroundWorker();
             worker.DoWork += delegate(object sender, DoWorkEventArgs e)
                 {
-                    // Any compile exception is swallowed here, so the end-of-file marker is only
-                    // written on success and the completion handler still closes the stream.
+                    // Any compile exception is kept in LastException and goes no further, so the
+                    // end-of-file marker is only written on success and the completion handler
+                    // still closes the stream.
                     try
                     {
                         mm.compileToMotionStream(
                                 workingDirectoryPath,
  								executablePath,
-                                SdCardFile,
+                                motionStream,
                                 MachineDefinition,
                                 gCodeFileName,
                                 iniFileName,
@@ -366,8 +367,9 @@ namespace TormeNix.ncPod
                             );
                         motionStream.WriteEndOfFile();
                     }
-                    catch
+                    catch (Exception exception)
                     {
+                        lastException = exception;
                     }
                 };
             // Completion runs on the thread that started the worker, so the stream is closed and
@@ -535,6 +537,7 @@ namespace TormeNix.ncPod
             }
             catch (Exception exception)
             {
+                lastException = exception;
                 Log.add(exception);
                 Disconnect();
             }

@@ -76,5 +76,19 @@ namespace TormeNix.ncPod.Tests
                 ncPod.PositionsChanged -= onPositions;
             }
         }
+
+        [Fact]
+        public void AFailingStatusTickDisconnectsAndKeepsTheError()
+        {
+            Device.Connect();
+            new SetSimulationMode { SimulationEnabled = true }.run();
+            ncPod.MachineDefinition = null;
+            Device.WaitUntil(() => !ncPod.IsConnected);
+            Assert.IsType<NullReferenceException>(ncPod.LastException);
+            ncPod.ClearLastException();
+            Assert.Null(ncPod.LastException);
+            Device.Connect();
+            new SetSimulationMode().run();
+        }
     }
 }

@@ -118,10 +118,10 @@ namespace TormeNix.gcodecompiler
 						motionStream.Move(velRegs);
 						break ;
 					case CompilerOutputEnum.Wait:						
-						( motionStream as SdCardFile ).Wait(((CompilerWaitOutput)command).statusNumber);
+						motionStream.Wait(((CompilerWaitOutput)command).statusNumber);
 						break;
 					case CompilerOutputEnum.Delay:
-						( motionStream as SdCardFile ).Delay(((CompilerDelayOutput) command).delayInSeconds);
+						motionStream.Delay(((CompilerDelayOutput) command).delayInSeconds);
 						break;
 					case CompilerOutputEnum.Output:
 						CompilerOutputOutput output = (CompilerOutputOutput) command;
@@ -146,18 +146,17 @@ namespace TormeNix.gcodecompiler
                                 mask = (short)0x08;
 								break ;
 						}
-						( motionStream as SdCardFile ).Output(mask, output.outputState ? mask : (short)0);
+						motionStream.Output(mask, output.outputState ? mask : (short)0);
 						break;
 					case CompilerOutputEnum.Spindle:
 						motionStream.Output(SpindleMask, ((CompilerSpindleOutput)command).onOff ? SpindleMask : (short)0);
 						break;
 					case CompilerOutputEnum.SpindleSpeed:
-						// The parsed speed is not used; zero is what gets clamped and sent.
-						double percentOfAbsoluteMaxSpeed = 0 ;
+						double percentOfAbsoluteMaxSpeed = ((CompilerSpindleSpeedOutput)command).speedInRpm ;
 						percentOfAbsoluteMaxSpeed = System.Math.Abs( percentOfAbsoluteMaxSpeed );//make sure a negative speed is not sent to the spindle.
 						if( percentOfAbsoluteMaxSpeed > 100.0) //if gt 100%....set to 100%.
 							percentOfAbsoluteMaxSpeed = 100.0;
-						( motionStream as SdCardFile ).PwmOutput( (int)percentOfAbsoluteMaxSpeed);
+						motionStream.PwmOutput( (int)percentOfAbsoluteMaxSpeed);
 						break;
 					case CompilerOutputEnum.Mist:
 						motionStream.Output(MistMask, ((CompilerMistOutput)command).onOff ? MistMask : (short)0);
@@ -332,6 +331,7 @@ namespace TormeNix.gcodecompiler
 				throw new ApplicationException(String.Format("compile error: {0}", error));
 			// With no command and no error line, a nonzero exit code counts as a failure; zero
 			// means a normal end. ExitCode requires the process to have exited.
+			process.WaitForExit();
 			if (process.ExitCode != 0)
 				throw new ApplicationException(String.Format("compile error exit code: {0}", process.ExitCode));
 			return false;
@@ -559,7 +559,7 @@ namespace TormeNix.gcodecompiler
 			for (int axis = 0; axis < machineDefinition.NumberOfAxes; axis++)
 				stepCompilers[axis] = new StepCompiler();
 
-			// Exceptions from compiling are swallowed, so a caller cannot tell a failed compile
+			// Exceptions from compiling leave this method, so a caller can tell a failed compile
 			// from a finished one; the finally block still closes the log and stops the process.
 			try 
 			{
@@ -569,9 +569,6 @@ namespace TormeNix.gcodecompiler
 				startProcess(workingDirectoryPath, executablePath, setGCodeFileName, setIniFileName);
 				compile();
 			} 
-			catch
-			{
-			}
 			finally 
 			{
 				if (logStream != null) 
@@ -579,9 +576,10 @@ namespace TormeNix.gcodecompiler
 					logStream.Close();
 					logStream = null;
 				}
-				// stopProcess throws if startProcess failed before setting isOpen, and that
-				// exception leaves this method.
-				stopProcess();
+				// The process is stopped only if it was started, so the first error is the one
+				// that leaves this method.
+				if (isOpen)
+					stopProcess();
 				isCompiling = false;
 			}
 		}
