@@ -25,8 +25,8 @@ namespace TormeNix.ncPod
         {
             if (value.GetType() == typeof(string))
             {
-                // The name table is built lazily in GetStandardValues, so converting from a string
-                // needs that call to have happened first.
+                // The name table is built lazily in GetStandardValues, so it is asked for here too.
+                GetStandardValues(context);
                 return Activator.CreateInstance(commandClasses[value as string]);
             }
             return base.ConvertFrom(context, culture, value);
