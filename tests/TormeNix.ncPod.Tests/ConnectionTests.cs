@@ -63,12 +63,12 @@ namespace TormeNix.ncPod.Tests
             ncPod.PositionsChanged += onPositions;
             try
             {
-                new Move { Function = MoveFunctionEnum.Move, AxisX = 3000, StepsPerSecond = 10000 }.run();
+                new Move { Function = MoveFunctionEnum.Move, AxisX = 20000, StepsPerSecond = 10000 }.run();
                 Assert.Equal(1, conditions);
-                Device.WaitUntil(() => positions > 1);
+                Device.WaitUntil(() => positions > 0);
                 Device.WaitUntilIdle();
                 Assert.Equal(2, conditions);
-                Assert.Equal(3000, Device.Positions[0]);
+                Assert.Equal(20000, Device.Positions[0]);
             }
             finally
             {

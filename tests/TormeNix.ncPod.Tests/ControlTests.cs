@@ -99,6 +99,22 @@ namespace TormeNix.ncPod.Tests
         }
 
         [Fact]
+        public void LogWritesContextHeadersOnlyWhenUsedAndKeepsTheLast1000Entries()
+        {
+            Log log = new Log();
+            log.context("empty", delegate() { });
+            log.context("outer", delegate() { log.context("inner", delegate() { log.add("inside"); }); });
+            Assert.Equal(new[] { "          Context 0 outer", "*         Context 1 inner", "**        inside" },
+                log.copyFrom(0).Select(entry => entry.ToString()));
+
+            for (int i = 0; i < 1500; i++) log.add(i);
+            LogEntry[] entries = log.copyFrom(0);
+            Assert.Equal(1000, entries.Length);
+            Assert.Equal(503, entries[0].SerialNumber);
+            Assert.StartsWith("          1499", log.ToString());
+        }
+
+        [Fact]
         public void ControlDOnTheHostFormOpensOneLogWindow()
         {
             show(new Button());

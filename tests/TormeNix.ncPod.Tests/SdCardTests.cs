@@ -31,7 +31,7 @@ namespace TormeNix.ncPod.Tests
             file.StartWritingAt(0);
             file.MoveToPosition(new double[] { 100, 200, 300 });
             file.Output(0x40, 0x40);
-            file.Delay(0.3);
+            file.Delay(1);
             StepCompiler x = new StepCompiler();
             for (int millisecond = 1; millisecond <= 50; millisecond++)
             {

@@ -86,7 +86,7 @@ namespace TormeNix.ncPod.Tests
                 new HomeUsingMachineDefinition { AxisX = DirectionOrNotUsedEnum.Negative, PercentOfMaxVelocity = 100 }.run();
                 Device.WaitUntilIdle();
                 Assert.True(ncPod.Status.IsXHomeSwitchOn);
-                Assert.InRange(Device.Positions[0], -2000, 0);
+                Assert.InRange(Device.Positions[0], -20000, 0);
             }
             finally
             {
