@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using TormeNix.gcodecompiler;
 using TormeNix.ncPod;
 using Xunit;
@@ -9,7 +11,7 @@ namespace TormeNix.ncPod.Tests
 {
     public class CompileTests
     {
-        const string Program = "G21 G90\nG1 X1 Y0.5 F1200 (to the end point)\nM62 P1\nG4 P0.1\nM2\n";
+        const string Program = "G21 G90\nG1 X1 Y0.5 F1200 (to the end point)\nS50 M62 P1\nG4 P0.1\nM2\n";
 
         public CompileTests()
         {
@@ -45,6 +47,8 @@ namespace TormeNix.ncPod.Tests
             byte[] last = ncPod.SdCardFile.NewBuffer();
             ncPod.SdCardFile.ReadBlock(2, last);
             Assert.Equal(0xFF, last[last.Length - 16]);
+            int spindleSpeed = Enumerable.Range(0, 32).First(i => last[i * 16] == 0xB0) * 16;
+            Assert.Equal(50, last[spindleSpeed + 5]);
             Assert.Equal(0, Device.Positions[0]);
 
             new SdRun().run();
@@ -58,6 +62,21 @@ namespace TormeNix.ncPod.Tests
             compile(Program, CompileModeEnum.DripFeed);
             Assert.Null(ncPod.LastException);
             assertAtTheProgramEnd();
+        }
+
+        [Fact]
+        public void CancelledFileChoiceCompilesNothing()
+        {
+            CompileGCode compile = new CompileGCode();
+            Timer cancel = new Timer { Interval = 300 };
+            cancel.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToList()) form.Close();
+            };
+            cancel.Start();
+            Assert.False(compile.GetParameters());
+            cancel.Dispose();
+            Assert.EndsWith("square-1mm.ngc", compile.FileName);
         }
 
         [Fact]
