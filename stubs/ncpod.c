@@ -64,7 +64,7 @@ static void endRun(void)
 {
 	d.mode = INTERACTIVE;
 	d.streaming = 0;
-	d.flags &= ~(MOTION | SD_PAUSED | WAITING);
+	d.flags &= ~WAITING;
 }
 
 static void startRun(int firstBlock)
@@ -131,9 +131,6 @@ static void advance(void)
 {
 	int64_t now = nowMs();
 	for (; d.lastMs < now; d.lastMs++) tick();
-	d.flags &= ~(IMMEDIATE_MOTION | MOTION | IMMEDIATE_PAUSED | SD_PAUSED);
-	if (d.moving) d.flags |= IMMEDIATE_MOTION | (d.paused ? IMMEDIATE_PAUSED : MOTION);
-	if ((d.mode & SD_RUN) || d.streaming) d.flags |= d.runPaused ? SD_PAUSED : MOTION;
 }
 
 static void startMove(int code, const int32_t *axes, int velocity, int relative)
@@ -214,7 +211,10 @@ static void status(uint8_t *b)
 	b[28] = d.outio;
 	b[29] = d.inio;
 	b[30] = d.ack;
-	put16(b + 31, (uint16_t)(d.flags | POWERED_ON));
+	int flags = d.flags | POWERED_ON;
+	if (d.moving) flags |= IMMEDIATE_MOTION | (d.paused ? IMMEDIATE_PAUSED : MOTION);
+	if ((d.mode & SD_RUN) || d.streaming) flags |= d.runPaused ? SD_PAUSED : MOTION;
+	put16(b + 31, (uint16_t)flags);
 	put32(b + 37, d.sequence);
 	put16(b + 41, (uint16_t)d.firmware);
 	put16(b + 43, (uint16_t)d.lastMs);
@@ -243,7 +243,6 @@ int usb_bulk_write(void *handle, int endpoint, const uint8_t *buffer, int size, 
 {
 	advance();
 	if (endpoint == 3) command(buffer); else data(buffer);
-	advance();
 	return size;
 }
 
