@@ -707,12 +707,14 @@ namespace TormeNix.ncPod
 					inputMask <<= 1;
 				}
                 // The simulated input command is sent only when the pin pattern changes, to avoid
-                // a USB command on every tick.
+                // a USB command on every tick. It is the library's own, so a running sequence
+                // does not hold it back.
                 if (pins != simulatedHomeSwitchPins)
                 {
                     simulatedHomeSwitchPins = pins;
                     new SetSimulatedInput()
                     {
+                        IsPartOfRunAndThen = true,
                         HomeMask = -1,
                         HomePins = simulatedHomeSwitchPins
                     }.run();

@@ -83,14 +83,18 @@ namespace TormeNix.ncPod.Tests
             try
             {
                 new SetCoordinates { AxisX = 800, Mask = 1 }.run();
-                new HomeUsingMachineDefinition { AxisX = DirectionOrNotUsedEnum.Negative, PercentOfMaxVelocity = 100 }.run();
-                Device.WaitUntilIdle();
+                int? homedAt = null;
+                new HomeUsingMachineDefinition { AxisX = DirectionOrNotUsedEnum.Negative, PercentOfMaxVelocity = 100, IsPartOfRunAndThen = true }
+                    .runAndThen(delegate { homedAt = Device.Positions[0]; new SetCoordinates { Mask = 1, IsPartOfRunAndThen = true }.run(); });
+                Device.WaitUntil(() => homedAt.HasValue || !ncPod.IsConnected);
+                Assert.True(ncPod.IsConnected);
                 Assert.True(ncPod.Status.IsXHomeSwitchOn);
-                Assert.InRange(Device.Positions[0], -20000, 0);
+                Assert.InRange(homedAt.Value, -20000, 0);
+                Assert.Equal(0, Device.Positions[0]);
             }
             finally
             {
-                new SetSimulationMode().run();
+                if (ncPod.IsConnected) new SetSimulationMode().run();
             }
         }
     }
