@@ -121,7 +121,8 @@ namespace TormeNix.ncPod
             bool wasRunAndThenActive = TormeNix.ncPod.ncPod.IsRunAndThenActive;
             TormeNix.ncPod.ncPod.IsRunAndThenActive = true;
             bool codeHasBeenExecuted = false;
-            IsReadyChanged += new EventHandler(
+            EventHandler handler = null;
+            handler = new EventHandler(
                 delegate(object sender, EventArgs e)
                 {
                     // If the run-and-then state was cleared elsewhere, for example by an emergency
@@ -129,18 +130,33 @@ namespace TormeNix.ncPod
                     if (!TormeNix.ncPod.ncPod.IsRunAndThenActive)
                     {
                         codeHasBeenExecuted = true;
+                        IsReadyChanged -= handler;
                         return;
                     }
                     if (!codeHasBeenExecuted && IsDone)
                     {
                         codeHasBeenExecuted = true;
-                        code();
-                        // The previous state is restored so nested sequences unwind in order.
+                        IsReadyChanged -= handler;
+                        // The previous state is restored before the code runs, so nested sequences
+                        // unwind in order and a sequence that the code starts stays active.
                         TormeNix.ncPod.ncPod.IsRunAndThenActive = wasRunAndThenActive;
+                        code();
                     }
                 }
             );
-            run();
+            IsReadyChanged += handler;
+            // If the command is not ready or its run fails, the previous state is restored and
+            // the code is dropped.
+            try
+            {
+                run();
+            }
+            catch
+            {
+                IsReadyChanged -= handler;
+                TormeNix.ncPod.ncPod.IsRunAndThenActive = wasRunAndThenActive;
+                throw;
+            }
         }
 
         public virtual void stop()

@@ -65,6 +65,14 @@ namespace TormeNix.ncPod
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The command is unhooked and detached, so the controller's static event no longer
+            // reaches this button once it is gone.
+            if (disposing) Command = null;
+            base.Dispose(disposing);
+        }
+
         [Browsable(false)]
         public bool IsCommandReady
         {

@@ -89,19 +89,21 @@ namespace TormeNix.ncPod
                     FileName = System.Deployment.Application.ApplicationDeployment.CurrentDeployment.DataDirectory + "\\";
                 FileName += "square-1mm.ngc";
             }
-            OpenFileDialog dialog = new OpenFileDialog();
-            dialog.DefaultExt = "ngc";
-            dialog.FileName = FileName;
-            dialog.Filter = "DeskCNC Files|*.dnc|Model Master Files|*.mmg|EMC G Code Files|*.ngc|ISO Files|*.iso|TAP Files|*.tap|All Files|*.*";
-            dialog.FilterIndex = 6;
-            dialog.Title = "Select G Code File";
-            // Only a file chosen with OK is compiled; a cancelled dialog returns false.
-            if (dialog.ShowDialog() == DialogResult.OK && dialog.FileName != null && dialog.FileName != "")
+            using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                FileName = dialog.FileName;
-                return true;
+                dialog.DefaultExt = "ngc";
+                dialog.FileName = FileName;
+                dialog.Filter = "DeskCNC Files|*.dnc|Model Master Files|*.mmg|EMC G Code Files|*.ngc|ISO Files|*.iso|TAP Files|*.tap|All Files|*.*";
+                dialog.FilterIndex = 6;
+                dialog.Title = "Select G Code File";
+                // Only a file chosen with OK is compiled; a cancelled dialog returns false.
+                if (dialog.ShowDialog() == DialogResult.OK && dialog.FileName != null && dialog.FileName != "")
+                {
+                    FileName = dialog.FileName;
+                    return true;
+                }
+                return false;
             }
-            return false;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace TormeNix.ncPod
 		public HomeDecelerationEnum DecelerationStyle
 		{
 			get { return decelerationStyle; }
-			set { decelerationStyle = value; OnPropertyChanged("Deceleration"); }
+			set { decelerationStyle = value; OnPropertyChanged("DecelerationStyle"); }
 		}
 		
 		public HomeUsingMachineDefinition()

@@ -7,6 +7,7 @@ namespace TormeNix.ncPod {
         int logNextSerialNumber;
 
         protected override void Dispose(bool disposing) {
+            if (disposing) ncPod.Log.Changed -= Log_Changed;
             if (disposing && (components != null)) {
                 components.Dispose();
             }

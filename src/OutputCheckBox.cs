@@ -28,6 +28,18 @@ namespace TormeNix.ncPod
             command.IsReadyChanged += command_IsReadyChanged;
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            // The command is unhooked and detached, so the controller's static event no longer
+            // reaches this check box once it is gone.
+            if (disposing)
+            {
+                command.IsReadyChanged -= command_IsReadyChanged;
+                command.DetachFromNcPod();
+            }
+            base.Dispose(disposing);
+        }
+
         protected override void OnCheckedChanged(EventArgs e)
         {
             // Every change of Checked sends the pin state right away, including changes made from

@@ -58,6 +58,9 @@ namespace TormeNix.ncPod
 				if (Math.Abs(difference) > absoluteVelocityInStepsPerMillisecond)
 					difference = absoluteVelocityInStepsPerMillisecond*Math.Sign(difference);
 				this.moveTo(this.CurrentPositionInSteps+difference);
+				// Below about 2.3 steps per second one millisecond's distance truncates to a zero
+				// velReg, and the target would never be reached.
+				if(this.VelReg == 0) { throw new ArgumentOutOfRangeException("absoluteVelocityInStepsPerSecond", absoluteVelocityInStepsPerSecond, "Speed is too low to step"); }
 				velRegs[axisNumber] = this.VelReg;
 				stream.Move(velRegs);
 			}

@@ -92,8 +92,23 @@ namespace TormeNix.ncPod
             device.open();
             // The lowercase call is used here so the state is not announced as flash configuration
             // in the middle of connecting.
-            beginFlashConfigurationMode();
-            BeginMotionControllerMode();
+            try
+            {
+                beginFlashConfigurationMode();
+                BeginMotionControllerMode();
+            }
+            catch
+            {
+                // A failure before the state changes closes the device, so the next connect can
+                // open it again.
+                if (!IsConnected)
+                {
+                    try
+                    { device.close(); }
+                    catch { }
+                }
+                throw;
+            }
         }
 
         static public event EventHandler ConditionsChanged;
@@ -351,9 +366,9 @@ namespace TormeNix.ncPod
             worker = new System.ComponentModel.BackgroundWorker();
             worker.DoWork += delegate(object sender, DoWorkEventArgs e)
                 {
-                    // Any compile exception is kept in LastException and goes no further, so the
-                    // end-of-file marker is only written on success and the completion handler
-                    // still closes the stream.
+                    // Any compile exception is kept in LastException and logged, and goes no
+                    // further, so the end-of-file marker is only written on success and the
+                    // completion handler still closes the stream.
                     try
                     {
                         mm.compileToMotionStream(
@@ -370,6 +385,7 @@ namespace TormeNix.ncPod
                     catch (Exception exception)
                     {
                         lastException = exception;
+                        Log.add(exception);
                     }
                 };
             // Completion runs on the thread that started the worker, so the stream is closed and

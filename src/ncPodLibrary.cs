@@ -317,7 +317,7 @@ namespace TormeNix.ncPod {
         static extern int usb_close(IntPtr handle);
 
         [DllImport(dll, SetLastError = false)]
-        static extern string usb_strerror();
+        static extern IntPtr usb_strerror();
 
         internal static int lock_usb_bulk_read(IntPtr handle, int endpointNumber, byte[] buffer, int size, int timeout)
         {
@@ -371,7 +371,8 @@ namespace TormeNix.ncPod {
         {
             lock (Lock)
             {
-                return usb_strerror();
+                // The message stays the driver's own, so it is copied and not freed here.
+                return Marshal.PtrToStringAnsi(usb_strerror());
             }
         }
 

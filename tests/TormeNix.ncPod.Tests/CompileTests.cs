@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -65,6 +66,23 @@ namespace TormeNix.ncPod.Tests
         }
 
         [Fact]
+        public void ACommaDecimalCultureCompilesTheSameProgram()
+        {
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                compile(Program, CompileModeEnum.DripFeed);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+            Assert.Null(ncPod.LastException);
+            assertAtTheProgramEnd();
+        }
+
+        [Fact]
         public void CancelledFileChoiceCompilesNothing()
         {
             CompileGCode compile = new CompileGCode();
@@ -86,6 +104,7 @@ namespace TormeNix.ncPod.Tests
             ncPod.SdCardFile.WriteBlock(1, zeros);
             compile("G0 X0.1\nQ5\n", CompileModeEnum.SdCard);
             Assert.Contains("unknown word Q5 on line 2", ncPod.LastException.Message);
+            Assert.NotNull(Device.LogLine("unknown word Q5 on line 2"));
             byte[] block = ncPod.SdCardFile.NewBuffer();
             ncPod.SdCardFile.ReadBlock(1, block);
             Assert.Equal(zeros, block);

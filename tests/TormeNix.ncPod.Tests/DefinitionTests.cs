@@ -73,5 +73,16 @@ namespace TormeNix.ncPod.Tests
             compiler.moveTo(-1000);
             Assert.Equal(short.MinValue, compiler.VelReg);
         }
+
+        [Fact]
+        public void StepCompilerMovesOneAxisAtItsSpeedAndRefusesASpeedTooLowToStep()
+        {
+            // Disconnected, a stream that keeps growing fails on its first full block.
+            if (ncPod.IsConnected) ncPod.Disconnect();
+            StepCompiler compiler = new StepCompiler();
+            DripFeed stream = new DripFeed();
+            compiler.moveTo(0, stream, 1000, 10);
+            Assert.Throws<ArgumentOutOfRangeException>(() => compiler.moveTo(0, stream, 2, 20));
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using TormeNix.ncPod;
 using Xunit;
 
@@ -41,6 +42,26 @@ namespace TormeNix.ncPod.Tests
             ncPod.IsSdEnabled = false;
             Assert.Equal(1, calls);
             Assert.True(other.IsReady);
+        }
+
+        [Fact]
+        public void RunAndThenStartedFromTheCodeOfAnotherCallsItsOwnCode()
+        {
+            Null first = new Null { IsPartOfRunAndThen = true };
+            Null second = new Null { IsPartOfRunAndThen = true };
+            bool secondCalled = false;
+            first.runAndThen(delegate() { second.runAndThen(delegate() { secondCalled = true; }); });
+            ncPod.IsSdEnabled = false;
+            ncPod.IsSdEnabled = false;
+            Assert.True(secondCalled);
+        }
+
+        [Fact]
+        public void RunAndThenOnACommandThatIsNotReadyHoldsNothingBack()
+        {
+            Move move = new Move { IsPartOfRunAndThen = true };
+            Assert.Throws<InvalidOperationException>(() => move.runAndThen(delegate() { }));
+            Assert.True(new Null().IsReady);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using TormeNix.ncPod;
 using System.ComponentModel;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -193,7 +194,7 @@ namespace TormeNix.gcodecompiler
 					for (int axisNumber = 0; axisNumber < machineDefinition.NumberOfAxes; axisNumber++)
 					{
 						AxisDefinition axis = machineDefinition.Axes[axisNumber] ;
-						double doublePosition = Double.Parse(lineFields[axisNumber]);
+						double doublePosition = Double.Parse(lineFields[axisNumber], CultureInfo.InvariantCulture);
 						linePosition.positions[axisNumber] = doublePosition * axis.StepSizeInStepsPerMm;
 					}
 					command = linePosition;
@@ -218,7 +219,7 @@ namespace TormeNix.gcodecompiler
 					for (int axisNumber = 0; axisNumber < machineDefinition.NumberOfAxes ; index++, axisNumber++) 
 					{
 						AxisDefinition axis = machineDefinition.Axes[axisNumber] ;
-						double doublePosition = Double.Parse(fields[index]);
+						double doublePosition = Double.Parse(fields[index], CultureInfo.InvariantCulture);
 						// conversion from mm to steps is done here.
 						position.positions[axisNumber] = doublePosition *  axis.StepSizeInStepsPerMm;
 					}
@@ -228,12 +229,12 @@ namespace TormeNix.gcodecompiler
 				{
 					CompilerProbePositionOutput position = new CompilerProbePositionOutput();
 					string[] fields = output.Split(' ');
-					double doubleVelocity = Double.Parse(fields[1]);
+					double doubleVelocity = Double.Parse(fields[1], CultureInfo.InvariantCulture);
 					position.positions = new double[ machineDefinition.NumberOfAxes ] ;
 					for (int axisNumber = 0 ; axisNumber < machineDefinition.NumberOfAxes ; axisNumber++) 
 					{
 						AxisDefinition axis = machineDefinition.Axes[ axisNumber ] ;
-						double doublePosition = Double.Parse(fields[axisNumber + 2]);
+						double doublePosition = Double.Parse(fields[axisNumber + 2], CultureInfo.InvariantCulture);
 						// Positions are cut to whole steps. The velocity comes from the last axis
 						// with a nonzero distance; if every distance is zero, velocity keeps its
 						// default.
@@ -248,7 +249,7 @@ namespace TormeNix.gcodecompiler
 				else if (Regex.IsMatch(output, "SPINDLE SPEED (-{0,1}[0-9.]+)")) 
 				{
 					Match match = Regex.Match(output, "SPINDLE SPEED (-{0,1}[0-9.]+)");
-					command = new CompilerSpindleSpeedOutput(Double.Parse(match.Groups[1].Captures[0].ToString()));
+					command = new CompilerSpindleSpeedOutput(Double.Parse(match.Groups[1].Captures[0].ToString(), CultureInfo.InvariantCulture));
 				} 
 				else if (output == "SPINDLE ON") 
 				{
@@ -289,7 +290,7 @@ namespace TormeNix.gcodecompiler
 				else if (Regex.IsMatch(output, "DELAY ([0-9.]+)")) 
 				{
 					Match match = Regex.Match(output, "DELAY ([0-9.]+)");
-					command = new CompilerDelayOutput(Double.Parse(match.Groups[1].Captures[0].ToString()));
+					command = new CompilerDelayOutput(Double.Parse(match.Groups[1].Captures[0].ToString(), CultureInfo.InvariantCulture));
 				} 
 				else if (Regex.IsMatch(output, "DOUT ([0-9]+) ([0-9]+)")) 
 				{
@@ -329,6 +330,9 @@ namespace TormeNix.gcodecompiler
 				return true;
 			if (error != null)
 				throw new ApplicationException(String.Format("compile error: {0}", error));
+			// A cancelled compile ends here; stopProcess kills the interpreter.
+			if (isWorkerCancellationPending())
+				return false;
 			// With no command and no error line, a nonzero exit code counts as a failure; zero
 			// means a normal end. ExitCode requires the process to have exited.
 			process.WaitForExit();
@@ -397,6 +401,9 @@ namespace TormeNix.gcodecompiler
 			process.StartInfo.FileName = executablePath;
 			process.StartInfo.WorkingDirectory = workingDirectoryPath ;
 			process.Start();
+			// Standard error is read in the background and dropped, so a full pipe cannot block the
+			// interpreter.
+			process.BeginErrorReadLine();
 			
 			outputStream = process.StandardOutput;
 			inputStream = process.StandardInput;
@@ -468,6 +475,9 @@ namespace TormeNix.gcodecompiler
 			finally 
 			{
 				isOpen = false;
+				// Null only when the first compile fails before its process is made.
+				if (process != null)
+					process.Dispose();
 			}
 		}
 
@@ -488,7 +498,7 @@ namespace TormeNix.gcodecompiler
 				writer.section("EMCMOT");
 				// Periods are in nanoseconds: 1 ms base and servo, 10 ms trajectory.
 				writer.parameter("BASE_PERIOD", 1000000);
-				writer.parameter("SERVO_PEIOD", 1000000);
+				writer.parameter("SERVO_PERIOD", 1000000);
 				writer.parameter("TRAJ_PERIOD", 10000000);
 
 				writer.section("RS274NGC");
@@ -515,10 +525,10 @@ namespace TormeNix.gcodecompiler
 				writer.parameter("ANGULAR_UNITS", "1.0");
 				writer.parameter("CYCLE_TIME", "0.001");
 				writer.parameter("DEFAULT_VELOCITY", 1);
-				writer.parameter("MAX_VELOCITY", machineDefinition.MaxVelocityInMmPerSecond.ToString());
+				writer.parameter("MAX_VELOCITY", machineDefinition.MaxVelocityInMmPerSecond.ToString(CultureInfo.InvariantCulture));
 
 				writer.parameter("DEFAULT_ACCELERATION", 1);
-                writer.parameter("MAX_ACCELERATION", machineDefinition.MaxAccelerationInMmPerSecondPerSecond.ToString());
+                writer.parameter("MAX_ACCELERATION", machineDefinition.MaxAccelerationInMmPerSecondPerSecond.ToString(CultureInfo.InvariantCulture));
 
 				for (axis = 0; axis < machineDefinition.NumberOfAxes; axis++)
 				{
@@ -526,8 +536,8 @@ namespace TormeNix.gcodecompiler
 					writer.section("AXIS_" + axis);
 					writer.parameter("TYPE", "LINEAR");
 					writer.parameter("UNITS", "1.0");
-					writer.parameter("MAX_VELOCITY", axisDefinition.MaxVelocityInMmPerSecond.ToString());
-                    writer.parameter("MAX_ACCELERATION", axisDefinition.MaxAccelerationInMmPerSecondPerSecond.ToString());
+					writer.parameter("MAX_VELOCITY", axisDefinition.MaxVelocityInMmPerSecond.ToString(CultureInfo.InvariantCulture));
+                    writer.parameter("MAX_ACCELERATION", axisDefinition.MaxAccelerationInMmPerSecondPerSecond.ToString(CultureInfo.InvariantCulture));
 					writer.parameter("BACKLASH", "0.000");
 				}
 			} 
