@@ -4,7 +4,7 @@ using System.Drawing.Design;
 using System.Threading;
 using System.Timers;
 
-using mm = TormeNix.gcodecompiler.gcodecompilerDriver;
+using TormeNix.gcodecompiler;
 
 namespace TormeNix.ncPod
 {
@@ -354,7 +354,7 @@ namespace TormeNix.ncPod
         static internal void sendMotionStream(MotionStream motionStream,
             string workingDirectoryPath,
             string executablePath,
-            MachineDefinition MachineDefinition,
+            MachineDefinition machineDefinition,
             string gCodeFileName,
             string iniFileName,
             string logFilePath)
@@ -371,11 +371,11 @@ namespace TormeNix.ncPod
                     // completion handler still closes the stream.
                     try
                     {
-                        mm.compileToMotionStream(
+                        gcodecompilerDriver.compileToMotionStream(
                                 workingDirectoryPath,
  								executablePath,
                                 motionStream,
-                                MachineDefinition,
+                                machineDefinition,
                                 gCodeFileName,
                                 iniFileName,
                                 logFilePath
