@@ -34,7 +34,7 @@ namespace TormeNix.ncPod
             // feed.
             MotionStream motionStream =
                 (CompileMode == CompileModeEnum.SdCard) ? (MotionStream)ncPod.SdCardFile :
-                (MotionStream)ncPod.DripFeed;
+                ncPod.DripFeed;
 
             ncPod.sendMotionStream(
                 motionStream,

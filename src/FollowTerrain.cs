@@ -76,7 +76,7 @@ namespace TormeNix.ncPod
         /// </summary>
         private int velocityParameter(int velocityInStepsPerSecond)
         {
-            return (int)(((double)velocityInStepsPerSecond) * 32768.0 / 75000.0);
+            return (int)(velocityInStepsPerSecond * 32768.0 / 75000.0);
         }
 
         int maximumZInSteps;

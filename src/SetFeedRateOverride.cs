@@ -35,7 +35,7 @@ namespace TormeNix.ncPod
 			int oneToThreeDigitPercent = (int)((percentFrom25To100 - 25.0) / 75.0 * 100.0);
 			// Maps the sent value back only for the log; 50 goes to 33 and back to 49, showing the
 			// truncation loss.
-			int incrementalPercent = (int)((((double)oneToThreeDigitPercent)/100.0)*75.0 + 25.0);
+			int incrementalPercent = (int)((oneToThreeDigitPercent/100.0)*75.0 + 25.0);
 			ncPod.Log.add(String.Format("feedRateOverride {0} commanded {1}", percentFrom25To100, incrementalPercent));
 
 			UsbCommand command = new UsbCommand(UsbCommandEnum.SetFeedRateOverride);

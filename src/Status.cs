@@ -62,28 +62,28 @@ namespace TormeNix.ncPod
   public
   bool ModeIsDripFeed
   {
-   get { return (byte)(this.Mode & ModeEnum.DripFeed) != 0 ; }
+   get { return (this.Mode & ModeEnum.DripFeed) != 0 ; }
   }
 
   //------------------------------------------------------------------
   public
   bool ModeIsSdRun
   {
-   get { return (byte)(this.Mode & ModeEnum.SdRun) != 0 ; }
+   get { return (this.Mode & ModeEnum.SdRun) != 0 ; }
   }
 
   //------------------------------------------------------------------
   public
   bool ModeIsBucketFeed
   {
-   get { return (byte)(this.Mode & ModeEnum.BucketFeed) != 0 ; }
+   get { return (this.Mode & ModeEnum.BucketFeed) != 0 ; }
   }
 
   //------------------------------------------------------------------
   public
   bool ModeIsSdStore
   {
-   get { return (byte)(this.Mode & ModeEnum.SdStore) != 0 ; }
+   get { return (this.Mode & ModeEnum.SdStore) != 0 ; }
   }
 
   //------------------------------------------------------------------

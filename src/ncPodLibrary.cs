@@ -907,9 +907,8 @@ namespace TormeNix.ncPod {
         /// </summary>
         private int indexOf(int serialNumber)
         {
-            int quotient;
             int remainder;
-            quotient = Math.DivRem(serialNumber, MaxNumberOfEntries, out remainder);
+            Math.DivRem(serialNumber, MaxNumberOfEntries, out remainder);
             return remainder;
         }
 

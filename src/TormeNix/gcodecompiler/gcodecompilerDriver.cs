@@ -12,13 +12,13 @@ namespace TormeNix.gcodecompiler
 	public class gcodecompilerDriver
 	{
 		//------------------------------------------------------------------
-		private const short SpindleMask = (short)0x0040 ;
+		private const short SpindleMask = 0x0040 ;
 		
 		//------------------------------------------------------------------
-		private const short MistMask = (short)0x0020 ;
+		private const short MistMask = 0x0020 ;
 
 		//------------------------------------------------------------------
-		private const short FloodMask = (short)0x0010 ;
+		private const short FloodMask = 0x0010 ;
 
 		//------------------------------------------------------------------
 		private static MachineDefinition machineDefinition ;
@@ -141,10 +141,10 @@ namespace TormeNix.gcodecompiler
 								mask = FloodMask;
 								break;
 							case 4:
-								mask = (short)0x80 ;
+								mask = 0x80 ;
 								break ;
 							case 5:
-                                mask = (short)0x08;
+                                mask = 0x08;
 								break ;
 						}
 						motionStream.Output(mask, output.outputState ? mask : (short)0);
@@ -316,7 +316,7 @@ namespace TormeNix.gcodecompiler
 							// Progress is motion id over source line count. Example: id 150 of 600
 							// lines gives 25%; Math.Min caps it at 100.
 							float floatPercentComplete = (float)motionIdCompleted
-								/(float)totalNumberOfSourceLines * 100.0f ;
+								/totalNumberOfSourceLines * 100.0f ;
 							workerReportProgress( Math.Min( (int)floatPercentComplete, 100 )) ;
 						}
 					}
