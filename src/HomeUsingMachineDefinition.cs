@@ -62,7 +62,7 @@ namespace TormeNix.ncPod
 		
 		public HomeUsingMachineDefinition()
 		{
-			axes = new DirectionOrNotUsedEnum[6];
+			axes = new DirectionOrNotUsedEnum[ncPod.MaxNumberOfAxes];
 		}
 
 		public int PercentOfMaxVelocity
@@ -78,7 +78,7 @@ namespace TormeNix.ncPod
 				System.Text.StringBuilder label = new System.Text.StringBuilder();
 				label.Append("Home ");
 				String[] names = { "X", "Y", "Z", "A", "B", "C" };
-				for(int axis = 0; axis < 6; axis++)
+				for(int axis = 0; axis < ncPod.MaxNumberOfAxes; axis++)
 				{
 					if(Axes[axis] != DirectionOrNotUsedEnum.NotUsed)
 					{
@@ -123,9 +123,8 @@ namespace TormeNix.ncPod
 			// Example: 50 percent of 20000 steps/s gives 10000; the cast truncates, so 1 percent
 			// of 150 gives 1.
 			command.VelocityInStepsPerSecond = (int)((PercentOfMaxVelocity / 100.0) * ncPod.MachineDefinition.MaxVelocityInStepsPerSecond);
-			// Any deceleration style other than the enum's zero value is sent as 0, the zero value
-			// as 1.
-			command.loc = (ushort)(decelerationStyle != 0 ? 0 : 1);
+			// Any deceleration style other than Hard is sent as 0, Hard as 1.
+			command.loc = (ushort)(decelerationStyle != HomeDecelerationEnum.Hard ? 0 : 1);
 			ncPod.sendCommand(command);
 		}
 

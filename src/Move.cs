@@ -125,7 +125,7 @@ namespace TormeNix.ncPod
 			{
 				System.Text.StringBuilder label = new System.Text.StringBuilder();
 				String[] names = { "X", "Y", "Z", "A", "B", "C" };
-				for(int axis = 0; axis < 6; axis++)
+				for(int axis = 0; axis < ncPod.MaxNumberOfAxes; axis++)
 				{
 					// Zero axes are left out of the label; a nonzero value is marked by its sign.
 					if(Axes[axis] != 0)
@@ -151,9 +151,9 @@ namespace TormeNix.ncPod
 			{
 				case MoveFunctionEnum.Home:
 					command.commandCode = UsbCommandEnum.MoveToHomeInterpolated;
-					// As in HomeUsingMachineDefinition, the enum's zero value maps to loc 1 and
-					// any other value to 0.
-					command.loc = (ushort)(homeDeceleration != 0 ? 0 : 1);
+					// As in HomeUsingMachineDefinition, Hard maps to loc 1 and any other value to
+					// 0.
+					command.loc = (ushort)(homeDeceleration != HomeDecelerationEnum.Hard ? 0 : 1);
 					break;
 				case MoveFunctionEnum.Jog:
 					command.commandCode = UsbCommandEnum.MoveLinearJogRelative;

@@ -32,10 +32,10 @@ namespace TormeNix.ncPod
 		protected override void doRun()
 		{
 			// Maps 25 to 100 percent onto 0 to 100: 25 gives 0, 100 gives 100, 50 gives 33.
-			int oneToThreeDigitPercent = (int)((percentFrom25To100 - 25.0) / 75.0 * 100.0);
+			int oneToThreeDigitPercent = (int)((percentFrom25To100 - minimum) / 75.0 * 100.0);
 			// Maps the sent value back only for the log; 50 goes to 33 and back to 49, showing the
 			// truncation loss.
-			int incrementalPercent = (int)((oneToThreeDigitPercent/100.0)*75.0 + 25.0);
+			int incrementalPercent = (int)((oneToThreeDigitPercent/100.0)*75.0 + minimum);
 			ncPod.Log.add(String.Format("feedRateOverride {0} commanded {1}", percentFrom25To100, incrementalPercent));
 
 			UsbCommand command = new UsbCommand(UsbCommandEnum.SetFeedRateOverride);

@@ -12,8 +12,8 @@ namespace TormeNix.ncPod
 			// release.
 			SetSimulatedInput input = new SetSimulatedInput();
 			input.HomeMask = 0;
-			input.InputMask = 0x20;
-			input.InputPins = 0x20;
+			input.InputMask = (int)InputPinsMask.CycleStart;
+			input.InputPins = (int)InputPinsMask.CycleStart;
 			input.run();
 			ncPod.sleep(100);
 			// The second run must follow, or the simulated pin stays pressed.

@@ -24,7 +24,7 @@ namespace TormeNix.ncPod
   internal byte reserved1;
   internal byte reserved2 ;
   public ModeEnum Mode;
-  public int[] positionsInSteps = new int[6] ;
+  public int[] positionsInSteps = new int[ncPod.MaxNumberOfAxes] ;
   internal StatusModeEnum statusMode;
   public byte homeSwitches;
   public ushort heartBeatAtLastCommandReceived;
@@ -90,42 +90,42 @@ namespace TormeNix.ncPod
   public bool IsXHomeSwitchOn
   {
    // homeSwitches uses bits 0 to 5 for the axes X, Y, Z, A, B, C in order.
-   get {return (this.homeSwitches & 0x01) != 0 ;}
+   get {return (this.homeSwitches & (byte)HomeSwitchMask.X) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsYHomeSwitchOn
   {
-   get {return (this.homeSwitches & 0x02) != 0 ;}
+   get {return (this.homeSwitches & (byte)HomeSwitchMask.Y) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsZHomeSwitchOn
   {
-   get {return (this.homeSwitches & 0x04) != 0 ;}
+   get {return (this.homeSwitches & (byte)HomeSwitchMask.Z) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsAHomeSwitchOn
   {
-   get {return (this.homeSwitches & 0x08) != 0 ;}
+   get {return (this.homeSwitches & (byte)HomeSwitchMask.A) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsBHomeSwitchOn
   {
-   get {return (this.homeSwitches & 0x10) != 0 ;}
+   get {return (this.homeSwitches & (byte)HomeSwitchMask.B) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsCHomeSwitchOn
   {
-   get {return (this.homeSwitches & 0x20) != 0 ;}
+   get {return (this.homeSwitches & (byte)HomeSwitchMask.C) != 0 ;}
   }
 
   //------------------------------------------------------------------
@@ -134,42 +134,42 @@ namespace TormeNix.ncPod
   {
    // Input bits are tested unchanged here, so "On" means the raw bit is set, the opposite of the
    // inverted value ToString prints.
-   get {return (this.inio & 0x04) != 0 ;}
+   get {return (this.inio & (byte)InputPinsMask.Pause) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsEmergencyStopPinOn
   {
-   get {return (this.inio & 0x08) != 0 ;}
+   get {return (this.inio & (byte)InputPinsMask.EmergencyStop) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsProbePinOn
   {
-   get {return (this.inio & 0x10) != 0 ;}
+   get {return (this.inio & (byte)InputPinsMask.Probe) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsCycleStartPinOn
   {
-   get {return (this.inio & 0x20) != 0 ;}
+   get {return (this.inio & (byte)InputPinsMask.CycleStart) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsAuxiliary1PinOn
   {
-   get {return (this.inio & 0x40) != 0 ;}
+   get {return (this.inio & (byte)InputPinsMask.Auxiliary1) != 0 ;}
   }
 
   //------------------------------------------------------------------
   public
   bool IsAuxiliary2PinOn
   {
-   get {return (this.inio & 0x80) != 0 ;}
+   get {return (this.inio & (byte)InputPinsMask.Auxiliary2) != 0 ;}
   }
   //------------------------------------------------------------------
   public

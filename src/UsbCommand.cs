@@ -8,7 +8,7 @@ namespace TormeNix.ncPod
 		public UsbCommandEnum commandCode ;
 		public uint synch;
 		public int velocity;
-		public int[] axes = new int[6];
+		public int[] axes = new int[ncPod.MaxNumberOfAxes];
 		public ushort loc;
 		public uint sequenceNumber ;
 
